@@ -3,14 +3,14 @@ using Skyline.Upgrade.Ui;
 
 namespace Skyline.Upgrade.Classes
 {
-    class FormatHelper
+    static class FormatHelper
     {
         /// <summary>
         /// Return a number of bytes as a descriptive string
         /// </summary>
         /// <param name="bytes"></param>
         /// <returns></returns>
-        public static string FormatBytes(long bytes)
+        public static string FormatBytes(this long bytes)
         {
             // Anything at or above 1024^3 is shown in GB, so values never move to a larger unit;
             // e.g. 1536 gives "1.5 KB".

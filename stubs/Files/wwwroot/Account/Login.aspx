@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<html><body><p>Skyline sign-in</p></body></html>
