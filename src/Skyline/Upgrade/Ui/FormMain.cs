@@ -520,12 +520,8 @@ namespace Skyline.Upgrade.Ui
                 
                 _bWorker.CancelAsync();
 
-                // Waits while a cancellation is still pending; the loop checks once a second.
-                while (_bWorker.CancellationPending)
-                {
-                    System.Threading.Thread.Sleep(1000);
-                }
                 System.Windows.Forms.Application.Exit();
+                return;
             }
 
             // Evaluate a Connection String
@@ -610,14 +606,10 @@ namespace Skyline.Upgrade.Ui
                     {
                         FileHelper.LogErrorMessage(DateTime.Now.ToString() + "Unable to take Website offline", LogPath);
                         _bWorker.CancelAsync();// Set BackgroundWorker.CancelAsync to cancel the process.
-                        // Wait for cancellation to complete.
-                        while (_bWorker.CancellationPending)
-                        {
-                            System.Threading.Thread.Sleep(1000);
-                        }
                         RadMessageBox.Show("Unable to take the website offline", "Fatal Error", MessageBoxButtons.OK, RadMessageIcon.Error);
                         
                         Application.Exit();
+                        return;
                     }
 
                 }
@@ -667,12 +659,8 @@ namespace Skyline.Upgrade.Ui
                     RadMessageBox.Show("Error backing up website files", "Fatal Error", MessageBoxButtons.OK, RadMessageIcon.Error);
                     FileHelper.LogErrorMessage(DateTime.Now.ToString() + "Error backing up website files", LogPath);
                     _bWorker.CancelAsync();// Set BackgroundWorker.CancelAsync to cancel the process.
-                    // Wait for cancellation to complete.
-                    while (_bWorker.CancellationPending)
-                    {
-                        System.Threading.Thread.Sleep(1000);
-                    }
                     Application.Exit();
+                    return;
                 }
             }
 
@@ -706,6 +694,7 @@ namespace Skyline.Upgrade.Ui
                         RadMessageBox.Show("Error " + pErrorCode.ToString() + " updating Skyline Database Tables and Stored Procedures", "Fatal Error", MessageBoxButtons.OK, RadMessageIcon.Error);
                         FileHelper.LogErrorMessage(DateTime.Now.ToString() + "Error " + pErrorCode.ToString()+ " updating Skyline Database Tables and Stored Procedures", LogPath);
                         Application.Exit();
+                        return;
                     }
                 }
 
@@ -726,13 +715,9 @@ namespace Skyline.Upgrade.Ui
                     RadMessageBox.Show("Error updating Skyline Database Tables and Stored Procedures", "Fatal Error", MessageBoxButtons.OK, RadMessageIcon.Error);
                     FileHelper.LogErrorMessage(DateTime.Now.ToString() + "Error updating Skyline Database Tables and Stored Procedures", LogPath);
                     _bWorker.CancelAsync();// Set BackgroundWorker.CancelAsync to cancel the process.
-                    // Wait for cancellation to complete.
-                    while (_bWorker.CancellationPending)
-                    {
-                        System.Threading.Thread.Sleep(1000);
-                    }
 
                     Application.Exit();
+                    return;
                 }
                 else
                 {
@@ -771,6 +756,7 @@ namespace Skyline.Upgrade.Ui
                     FileHelper.LogErrorMessage(DateTime.Now.ToString() + "Error " + pErrorCode.ToString() + "updating SkylineMembership Database Tables and Stored Procedures", LogPath);
                     _bWorker.CancelAsync();
                     Application.Exit();
+                    return;
                 }
 
                 if (updateResult > 0)
@@ -787,12 +773,8 @@ namespace Skyline.Upgrade.Ui
                     RadMessageBox.Show("Error modifying SkylineMembership Database Tables and Stored Procedures", "Fatal Error", MessageBoxButtons.OK, RadMessageIcon.Error);
                     FileHelper.LogErrorMessage(DateTime.Now.ToString() + "Error modifying SkylineMembership Database Tables and Stored Procedures", LogPath);
                     _bWorker.CancelAsync();// Set BackgroundWorker.CancelAsync to cancel the process.
-                    // Wait for cancellation to complete.
-                    while (_bWorker.CancellationPending)
-                    {
-                        System.Threading.Thread.Sleep(1000);
-                    }
                     Application.Exit();
+                    return;
                 }
                 else
                 {
@@ -841,6 +823,7 @@ namespace Skyline.Upgrade.Ui
 
                     _bWorker.CancelAsync();// Set BackgroundWorker.CancelAsync to cancel the process.
                     Application.Exit();
+                    return;
                 }
             }
 
@@ -863,6 +846,7 @@ namespace Skyline.Upgrade.Ui
                     RadMessageBox.Show("Unexpected error copying the website files: " + exception, "Fatal Error", MessageBoxButtons.OK, RadMessageIcon.Error);
                     _bWorker.CancelAsync();// Set BackgroundWorker.CancelAsync to cancel the process.
                     Application.Exit();
+                    return;
                 }
 
                 if (deleteOk)
@@ -877,6 +861,7 @@ namespace Skyline.Upgrade.Ui
                     RadMessageBox.Show("Error copying the website files", "Fatal Error", MessageBoxButtons.OK, RadMessageIcon.Error);
                     _bWorker.CancelAsync();//Set BackgroundWorker.CancelAsync to cancel the process.
                     Application.Exit();
+                    return;
                 }
             }
 
