@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Skyline.Upgrade.Ui;
+using Telerik.WinControls.UI;
+using Xunit;
+
+namespace Skyline.Upgrade.Tests
+{
+    public class UpgradeTests
+    {
+        /// <summary>
+        /// A 7.1 site with kept and deleted folders and themes, its databases on the stand-in:
+        /// live Skyline lacks the snapshot's Product table and Product_GetByPortal procedure and
+        /// holds an OldReport table the snapshot lacks.
+        /// </summary>
+        private static string NewSite(Server server)
+        {
+            server.CreateSkylineDatabases();
+            server.Execute("Skyline", "CREATE TABLE [dbo].[OldReport] ([ReportId] int NOT NULL)");
+            var site = Disk.NewSite("7.1.3", server.ConnectionString("Skyline"), server.ConnectionString("SkylineMembership"));
+            foreach (var file in new[] { "Default.aspx", "old.aspx", "images/logo.png", "Account/Login.aspx", "Scripts/old.js",
+                "App_Themes/White/White.css", "App_Themes/Blue/Blue.css", "App_Themes/Blue/Blue.advanced.css",
+                "App_Themes/Blue/Images/bg.png", "App_Themes/Blue/Grid/Grid.css", "App_Themes/Blue/Grid/Menu/Menu.css" })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(site, file)));
+                File.WriteAllText(Path.Combine(site, file), "old " + file);
+            }
+            return site;
+        }
+
+        /// <summary>Site chosen, versions checked, backup folder chosen, SQL login tested, Upgrade clicked.</summary>
+        private static void StartUpgrade(Ui ui, string site, string backup)
+        {
+            ui.BehindPin();
+            ui.Folders.Enqueue(site);
+            ui.Click("btnBrowse2");
+            ui.Click("uxButtonCheckVersion");
+            ui.Folders.Enqueue(backup);
+            ui.Click("btnBrowse");
+            ui.Click("UxButtonTestSql");
+            ui.Wizard.NextButton.PerformClick();
+        }
+
+        private static bool Exists(string site, string path)
+        {
+            return File.Exists(Path.Combine(site, path)) || Directory.Exists(Path.Combine(site, path));
+        }
+
+        [Fact]
+        public void UpgradeRunsEveryStage()
+        {
+            using (var server = new Server())
+            {
+                var site = NewSite(server);
+                var backup = Disk.NewFolder();
+                Ui.Run(ui =>
+                {
+                    ui.Reply = dialog => dialog is BackupNotSelected ? "Continue" : null;
+                    StartUpgrade(ui, site, backup);
+                    Assert.True(ui.Pump(() => ui.Wizard.SelectedPage == ui.Wizard.Pages[2], 120000), string.Join("\n", ui.Tasks.Concat(ui.Messages)));
+                    Assert.Contains("Upgrade Complete", ui.Tasks);
+                    Assert.True(ui.Find<RadLabel>("UxLabelComplete").Visible);
+                });
+                var log = File.ReadAllText(Path.Combine(backup, "SkylineUpgrade.txt"));
+
+                var old = Path.Combine(backup, Path.GetFileName(site) + "_7.1.3.0");
+                Assert.Equal("old old.aspx", File.ReadAllText(Path.Combine(old, "old.aspx")));
+                Assert.True(File.Exists(Path.Combine(old, "web.config")));
+
+                Assert.Contains("Skyline 7.2.0", File.ReadAllText(Path.Combine(site, "Default.aspx")));
+                Assert.True(Exists(site, "Bin/Zalrivex.Skyline.Library.dll"));
+                Assert.False(Exists(site, "old.aspx") || Exists(site, "Scripts") || Exists(site, "images/logo.png") || Exists(site, "app_offline.htm"));
+                Assert.True(Exists(site, "images") && Exists(site, "Account/Login.aspx") && Exists(site, "web7.1.3.0.config"));
+                Assert.True(Exists(site, "App_Themes/White/White.css") && Exists(site, "App_Themes/Blue/Blue.advanced.css") && Exists(site, "App_Themes/Blue/Images/bg.png"));
+                Assert.False(Exists(site, "App_Themes/Blue/Blue.css") || Exists(site, "App_Themes/Blue/Grid"));
+
+                var config = XDocument.Load(Path.Combine(site, "web.config"));
+                Func<string, string> setting = key => (string)config.Descendants("add").Single(e => (string)e.Attribute("key") == key).Attribute("value");
+                Assert.Equal(server.ConnectionString("Skyline"), (string)config.Descendants("add").Single(e => (string)e.Attribute("name") == "Skyline").Attribute("connectionString"));
+                Assert.Equal("OldProvider", (string)config.Descendants("membership").Single().Attribute("defaultProvider"));
+                Assert.Equal(new[] { "Old site", "mail.old.example", "587", "False", "" },
+                    new[] { setting("SiteName"), setting("SmtpServer"), setting("SmtpPort"), setting("SmtpServerEnabled"), setting("ToEmailAddresses") });
+
+                Assert.Equal(1L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'Product'")));
+                Assert.Equal(0L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'OldReport'")));
+                Assert.Equal(1L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.ROUTINES WHERE ROUTINE_NAME = 'Product_GetByPortal'")));
+                Assert.True(Convert.ToInt64(server.Scalar("SkylineMembership", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES")) > 0);
+                Assert.Contains("changes applied to the Skyline Database Tables", log);
+                Assert.Contains("SQL Commands complete", log);
+                Assert.Equal(DateTime.Now.ToString("yyyy MMMM dd"), server.Scalar("Skyline", "SELECT [Value] FROM [dbo].[Configuration] WHERE [Key] = N'LastUpgradeDate'"));
+            }
+        }
+    }
+}
