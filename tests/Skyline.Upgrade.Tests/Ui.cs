@@ -27,12 +27,31 @@ namespace Skyline.Upgrade.Tests
         public Func<Form, string> Reply = dialog => null;
         private readonly HashSet<Form> _answered = new HashSet<Form>();
 
-        public static void Run(Action<Ui> body)
+        private static readonly System.Collections.Concurrent.BlockingCollection<Action> Jobs = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+        /// <summary>
+        /// Every session runs on one long-lived UI thread, as the program's forms all do: Mono's
+        /// WinForms synchronization context stays with the thread that first made it.
+        /// </summary>
+        static Ui()
         {
-            Exception error = null;
             var thread = new Thread(() =>
             {
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                foreach (var job in Jobs.GetConsumingEnumerable())
+                    job();
+            });
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+        }
+
+        public static void Run(Action<Ui> body)
+        {
+            Exception error = null;
+            var done = new ManualResetEventSlim();
+            Jobs.Add(() =>
+            {
                 var ui = new Ui();
                 var timer = new System.Windows.Forms.Timer { Interval = 100 };
                 timer.Tick += (s, e) => ui.AnswerDialogs();
@@ -51,13 +70,12 @@ namespace Skyline.Upgrade.Tests
                 finally
                 {
                     timer.Stop();
-                    if (ui.Form != null && !ui.Form.IsDisposed)
-                        ui.Form.Dispose();
+                    foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                        form.Dispose();
+                    done.Set();
                 }
             });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
+            done.Wait();
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
         }
@@ -121,6 +139,19 @@ namespace Skyline.Upgrade.Tests
 
         private void Answer(Form dialog)
         {
+            try
+            {
+                AnswerDialog(dialog);
+            }
+            catch (Exception ex)
+            {
+                lock (Messages)
+                    Messages.Add("Could not answer " + dialog.Text + ": " + ex);
+            }
+        }
+
+        private void AnswerDialog(Form dialog)
+        {
             var owner = dialog.GetType().GetField("owner", BindingFlags.NonPublic | BindingFlags.Instance);
             if (owner != null && owner.GetValue(dialog) is FolderBrowserDialog browser)
             {
@@ -130,7 +161,7 @@ namespace Skyline.Upgrade.Tests
             }
             var text = dialog.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
             lock (Messages)
-                Messages.Add(text != null ? (string)text.GetValue(dialog) : string.Join("\n", All(dialog).Where(c => c is System.Windows.Forms.Label || c is RadLabel).Select(c => c.Text)));
+                Messages.Add(dialog.Text + "\n" + (text != null ? (string)text.GetValue(dialog) : string.Join("\n", All(dialog).Where(c => c is System.Windows.Forms.Label || c is RadLabel).Select(c => c.Text))));
             var reply = Reply(dialog);
             var buttons = All(dialog).OfType<Button>().ToList();
             (buttons.FirstOrDefault(b => b.Text.Replace("&", "") == reply) ?? buttons.First()).PerformClick();

@@ -92,5 +92,63 @@ namespace Skyline.Upgrade.Tests
                 Assert.Equal(DateTime.Now.ToString("yyyy MMMM dd"), server.Scalar("Skyline", "SELECT [Value] FROM [dbo].[Configuration] WHERE [Key] = N'LastUpgradeDate'"));
             }
         }
+    
+
+        [Fact]
+        public void AbortEndsTheProgramWithNothingChanged()
+        {
+            using (var server = new Server())
+            {
+                var site = NewSite(server);
+                var backup = Disk.NewFolder();
+                Ui.Run(ui =>
+                {
+                    ui.Reply = dialog => dialog is BackupNotSelected ? "Abort" : null;
+                    StartUpgrade(ui, site, backup);
+                    Assert.True(ui.Pump(() => !ui.Form.Visible, 30000));
+                    Assert.NotNull(ui.Message("not backed up by this utility"));
+                });
+                Assert.Equal(new[] { "SkylineUpgrade.txt" }, Directory.GetFileSystemEntries(backup).Select(Path.GetFileName));
+                Assert.True(Exists(site, "old.aspx") && Exists(site, "web.config") && Exists(site, "App_Themes/Blue/Blue.css"));
+                Assert.False(Exists(site, "app_offline.htm") || Exists(site, "web7.1.3.0.config"));
+                Assert.Equal(1L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'OldReport'")));
+                Assert.Equal("2020 January 01", server.Scalar("Skyline", "SELECT [Value] FROM [dbo].[Configuration] WHERE [Key] = N'LastUpgradeDate'"));
+            }
+        }
+
+        [Fact]
+        public void AWrongSqlPasswordAsksForTheLoginAgain()
+        {
+            using (var server = new Server())
+            {
+                var site = NewSite(server);
+                Ui.Run(ui =>
+                {
+                    ui.Reply = dialog =>
+                    {
+                        if (dialog is BackupNotSelected)
+                            return "Continue";
+                        if (!(dialog is SqlLogin))
+                            return null;
+                        dialog.Controls.Find("UxSqlUsername", true)[0].Text = Server.User;
+                        dialog.Controls.Find("UxSqlPassword", true)[0].Text = Server.Password;
+                        return "Login";
+                    };
+                    ui.BehindPin();
+                    ui.Folders.Enqueue(site);
+                    ui.Click("btnBrowse2");
+                    ui.Click("uxButtonCheckVersion");
+                    ui.Find<RadTextBox>("UxSqlPassword").Text = "Wrong1";
+                    ui.Folders.Enqueue(Disk.NewFolder());
+                    ui.Click("btnBrowse");
+                    ui.Wizard.NextButton.Enabled = true;
+                    ui.Wizard.NextButton.PerformClick();
+                    Assert.True(ui.Pump(() => ui.Wizard.SelectedPage == ui.Wizard.Pages[2], 120000), string.Join("\n", ui.Tasks.Concat(ui.Messages)));
+                    Assert.NotNull(ui.Message("Error 1\nLogin failed for user 'skyline'."));
+                    Assert.NotNull(ui.Message("Please enter the SQL Server login"));
+                });
+                Assert.Equal(1L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'Product'")));
+            }
+        }
     }
 }
