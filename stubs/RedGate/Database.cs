@@ -79,11 +79,12 @@ namespace RedGate.SQLCompare.Engine
         public override string ToString() { return Type + " " + DatabaseObjectType + " " + Name; }
     }
 
-    /// <summary>A database schema (tables and stored procedures), from a live server or a snapshot file.</summary>
+    /// <summary>A database schema (tables, stored procedures and views), from a live server or a snapshot file.</summary>
     public class Database : IDisposable
     {
         internal readonly List<TableDef> Tables = new List<TableDef>();
         internal readonly List<ProcDef> Procedures = new List<ProcDef>();
+        internal readonly List<ProcDef> Views = new List<ProcDef>();
 
         /// <summary>Reads the schema of the live database; a failed login throws the server's SqlException.</summary>
         public void Register(ConnectionProperties connectionProperties, Options options, object statusCallback)
@@ -93,7 +94,7 @@ namespace RedGate.SQLCompare.Engine
             using (var conn = new SqlConnection(connectionProperties.ConnectionString))
             {
                 conn.Open();
-                Schema.LoadLive(conn, Tables, Procedures);
+                Schema.LoadLive(conn, Tables, Procedures, Views);
             }
         }
 
@@ -106,7 +107,7 @@ namespace RedGate.SQLCompare.Engine
                 path = path.Replace('\\', '/');
             if (!File.Exists(path)) throw new FileNotFoundException("Snapshot file not found: " + path, path);
             Clear();
-            Schema.LoadSnapshot(path, Tables, Procedures);
+            Schema.LoadSnapshot(path, Tables, Procedures, Views);
         }
 
         /// <summary>
@@ -119,9 +120,10 @@ namespace RedGate.SQLCompare.Engine
             bool caseSensitive = options != null && options.Contains(Options.CaseSensitiveObjectDefinition);
             var result = new List<Difference>();
             Pair(Tables, other.Tables, t => t.Name, ObjectType.Table, (a, b) => TablesEqual(a, b), result);
-            Pair(Procedures, other.Procedures, p => p.Name, ObjectType.StoredProcedure,
-                (a, b) => string.Equals(NormText(a.Text), NormText(b.Text),
-                    caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase), result);
+            Func<ProcDef, ProcDef, bool> sameText = (a, b) => string.Equals(NormText(a.Text), NormText(b.Text),
+                caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase);
+            Pair(Procedures, other.Procedures, p => p.Name, ObjectType.StoredProcedure, sameText, result);
+            Pair(Views, other.Views, v => v.Name, ObjectType.View, sameText, result);
             return result;
         }
 
@@ -174,6 +176,7 @@ namespace RedGate.SQLCompare.Engine
         {
             Tables.Clear();
             Procedures.Clear();
+            Views.Clear();
         }
 
         public void Dispose()

@@ -39,7 +39,7 @@ namespace RedGate.SQLCompare.Engine
     internal sealed class ProcDef
     {
         public string Name;
-        public string Text;        // the full CREATE PROCEDURE text
+        public string Text;        // the full CREATE PROCEDURE (or CREATE VIEW) text
     }
 
     internal static class Schema
@@ -49,6 +49,8 @@ namespace RedGate.SQLCompare.Engine
         static readonly Regex CreateTable = new Regex(@"^CREATE\s+TABLE\s+" + QName + @"\s*\((.*)\)\s*;?\s*$",
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
         static readonly Regex CreateProc = new Regex(@"^CREATE\s+PROC(?:EDURE)?\s+" + QName,
+            RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        static readonly Regex CreateView = new Regex(@"^CREATE\s+VIEW\s+" + QName,
             RegexOptions.IgnoreCase | RegexOptions.Singleline);
         static readonly Regex GoLine = new Regex(@"^\s*GO\s*$", RegexOptions.IgnoreCase | RegexOptions.Multiline);
         static readonly Regex ColumnHead = new Regex(@"^(" + Ident + @")\s+(\[?[A-Za-z_]\w*\]?(?:\s*\([^)]*\))?)",
@@ -78,8 +80,8 @@ namespace RedGate.SQLCompare.Engine
             return Regex.Replace(type ?? "", @"[\s\[\]]", "");
         }
 
-        /// <summary>Reads a snapshot file: CREATE TABLE / CREATE PROCEDURE blocks separated by GO lines.</summary>
-        public static void LoadSnapshot(string path, List<TableDef> tables, List<ProcDef> procs)
+        /// <summary>Reads a snapshot file: CREATE TABLE / PROCEDURE / VIEW blocks separated by GO lines.</summary>
+        public static void LoadSnapshot(string path, List<TableDef> tables, List<ProcDef> procs, List<ProcDef> views)
         {
             string text = File.ReadAllText(path);
             foreach (string raw in GoLine.Split(text))
@@ -114,8 +116,14 @@ namespace RedGate.SQLCompare.Engine
                     procs.Add(new ProcDef { Name = Unquote(m.Groups[1].Value), Text = block });
                     continue;
                 }
+                m = CreateView.Match(block);
+                if (m.Success)
+                {
+                    views.Add(new ProcDef { Name = Unquote(m.Groups[1].Value), Text = block });
+                    continue;
+                }
                 string head = block.Length > 60 ? block.Substring(0, 60) + "..." : block;
-                throw new InvalidDataException("Snapshot " + path + ": not a CREATE TABLE or CREATE PROCEDURE block: " + head);
+                throw new InvalidDataException("Snapshot " + path + ": not a CREATE TABLE, PROCEDURE or VIEW block: " + head);
             }
         }
 
@@ -148,8 +156,8 @@ namespace RedGate.SQLCompare.Engine
             return parts;
         }
 
-        /// <summary>Reads the tables and stored procedures of a live database.</summary>
-        public static void LoadLive(SqlConnection conn, List<TableDef> tables, List<ProcDef> procs)
+        /// <summary>Reads the tables, stored procedures and views of a live database.</summary>
+        public static void LoadLive(SqlConnection conn, List<TableDef> tables, List<ProcDef> procs, List<ProcDef> views)
         {
             var byName = new Dictionary<string, TableDef>(StringComparer.OrdinalIgnoreCase);
             using (var cmd = new SqlCommand("SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_TYPE = 'BASE TABLE'", conn))
@@ -183,6 +191,10 @@ namespace RedGate.SQLCompare.Engine
             using (var r = cmd.ExecuteReader())
                 while (r.Read())
                     procs.Add(new ProcDef { Name = Convert.ToString(r[0]), Text = Convert.ToString(r[1]).Trim() });
+            using (var cmd = new SqlCommand("SELECT TABLE_NAME, VIEW_DEFINITION FROM INFORMATION_SCHEMA.VIEWS", conn))
+            using (var r = cmd.ExecuteReader())
+                while (r.Read())
+                    views.Add(new ProcDef { Name = Convert.ToString(r[0]), Text = Convert.ToString(r[1]).Trim() });
         }
     }
 }

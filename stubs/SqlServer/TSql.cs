@@ -338,6 +338,10 @@ static class TSql
                 prms["@__catalog"] = ctx.Db;
                 return "SELECT @__catalog AS ROUTINE_CATALOG, 'dbo' COLLATE NOCASE AS ROUTINE_SCHEMA, name COLLATE NOCASE AS ROUTINE_NAME, "
                     + "'PROCEDURE' AS ROUTINE_TYPE, definition AS ROUTINE_DEFINITION FROM __procedures";
+            case "INFORMATION_SCHEMA.VIEWS":
+                prms["@__catalog"] = ctx.Db;
+                return "SELECT @__catalog AS TABLE_CATALOG, 'dbo' COLLATE NOCASE AS TABLE_SCHEMA, name COLLATE NOCASE AS TABLE_NAME, "
+                    + "sql AS VIEW_DEFINITION FROM sqlite_master WHERE type = 'view'";
             case "SYS.DATABASES":
                 var parts = new List<string>();
                 foreach (var (db, id) in ctx.Databases())

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -148,6 +149,44 @@ namespace Skyline.Upgrade.Tests
                     Assert.NotNull(ui.Message("Please enter the SQL Server login"));
                 });
                 Assert.Equal(1L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'Product'")));
+            }
+        }
+    
+
+        [Fact]
+        public void DifferencesAreShownInTheirColoursAndCancelLeavesTheDatabase()
+        {
+            using (var server = new Server())
+            {
+                var site = NewSite(server);
+                server.Execute("Skyline", "CREATE TABLE [dbo].[ProductControlItem] ([ControlItemId] uniqueidentifier NOT NULL PRIMARY KEY, [Name] nvarchar(100) NULL)");
+                server.Execute("Skyline", "CREATE VIEW [dbo].[Reports] AS SELECT [ReportId] FROM [dbo].[OldReport]");
+                var shown = new List<string>();
+                Ui.Run(ui =>
+                {
+                    ui.Reply = dialog =>
+                    {
+                        if (dialog is BackupNotSelected)
+                        {
+                            ((RadCheckBox)dialog.Controls.Find("UxCheckBoxShowDifferences", true)[0]).Checked = true;
+                            return "Continue";
+                        }
+                        if (!(dialog is Differences))
+                            return null;
+                        shown.AddRange(((RadListControl)dialog.Controls.Find("UxListDifferences", true)[0]).Items.Select(i => i.Text + " " + i.ForeColor.Name));
+                        return "Cancel";
+                    };
+                    StartUpgrade(ui, site, Disk.NewFolder());
+                    Assert.True(ui.Pump(() => !ui.Form.Visible, 60000));
+                    Assert.NotNull(ui.Message("Error 6 updating Skyline Database Tables and Stored Procedures"));
+                });
+                Assert.Contains("[dbo].[OldReport] Red", shown);
+                Assert.Contains("[dbo].[Product] Red", shown);
+                Assert.Contains("[dbo].[Product_GetByPortal] Red", shown);
+                Assert.Contains("[dbo].[ProductControlItem] Black", shown);
+                Assert.Contains("[dbo].[Reports] Gray", shown);
+                Assert.Equal(1L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'OldReport'")));
+                Assert.Equal(0L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'Product'")));
             }
         }
     }
