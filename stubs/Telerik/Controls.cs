@@ -143,6 +143,8 @@ namespace Telerik.WinControls.UI
             get { return CheckState == CheckState.Checked ? ToggleState.On : CheckState == CheckState.Indeterminate ? ToggleState.Indeterminate : ToggleState.Off; }
             set { CheckState = value == ToggleState.On ? CheckState.Checked : value == ToggleState.Indeterminate ? CheckState.Indeterminate : CheckState.Unchecked; }
         }
+        /// <summary>Kept but not applied: the box stays before its text, which a small check box would clip.</summary>
+        public new TextImageRelation TextImageRelation { get; set; }
         public void BeginInit() { }
         public void EndInit() { }
     }

@@ -63,6 +63,8 @@ namespace Skyline.Upgrade.Tests
                     Assert.True(ui.Pump(() => ui.Wizard.SelectedPage == ui.Wizard.Pages[2], 120000), string.Join("\n", ui.Tasks.Concat(ui.Messages)));
                     Assert.Contains("Upgrade Complete", ui.Tasks);
                     Assert.True(ui.Find<RadLabel>("UxLabelComplete").Visible);
+                    ui.Wizard.FinishButton.PerformClick();
+                    Assert.True(ui.Pump(() => !ui.Form.Visible, 5000));
                 });
                 var log = File.ReadAllText(Path.Combine(backup, "SkylineUpgrade.txt"));
 

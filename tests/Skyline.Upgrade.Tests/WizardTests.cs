@@ -24,6 +24,8 @@ namespace Skyline.Upgrade.Tests
                 Assert.Equal("10.0", ui.Find<Label>("uxLabelIISSversion").Text);
                 Assert.Equal("4.7.2 or later", ui.Find<Label>("labelDotNet").Text);
                 Assert.Contains("<b>" + Environment.MachineName + "</b>", ui.Find<RadLabel>("lbIntro").Text);
+                ui.Wizard.CancelButton.PerformClick();
+                Assert.True(ui.Pump(() => !ui.Form.Visible, 5000));
             });
         }
 
