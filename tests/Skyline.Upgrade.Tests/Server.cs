@@ -47,11 +47,14 @@ namespace Skyline.Upgrade.Tests
             return "Data Source=" + Instance + ";Initial Catalog=" + database + ";User ID=" + User + ";Password=" + password;
         }
 
-        public void Execute(string database, string sql)
+        /// <summary>Runs sql with its values bound as @p0, @p1, ...</summary>
+        public void Execute(string database, string sql, params object[] values)
         {
             using (var connection = new SqlConnection(ConnectionString(database)))
             using (var command = new SqlCommand(sql, connection))
             {
+                for (var i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
                 connection.Open();
                 command.ExecuteNonQuery();
             }
@@ -72,7 +75,7 @@ namespace Skyline.Upgrade.Tests
         {
             Execute("master", "CREATE DATABASE [Skyline]");
             Execute("Skyline", "CREATE TABLE [dbo].[Configuration] ([ConfigurationId] uniqueidentifier NOT NULL PRIMARY KEY, [Key] nvarchar(50) NOT NULL, [Value] nvarchar(max) NULL, [PortalId] uniqueidentifier NULL, [DataType] nvarchar(50) NULL, [AvailableValues] nvarchar(max) NULL, [HostCanView] bit NOT NULL, [PortalCanView] bit NOT NULL)");
-            Execute("Skyline", "INSERT INTO [dbo].[Configuration] ([ConfigurationId], [Key], [Value], [HostCanView], [PortalCanView]) VALUES ('" + Guid.NewGuid() + "', N'LastUpgradeDate', N'2020 January 01', 1, 0)");
+            Execute("Skyline", "INSERT INTO [dbo].[Configuration] ([ConfigurationId], [Key], [Value], [HostCanView], [PortalCanView]) VALUES (@p0, @p1, @p2, 1, 0)", Guid.NewGuid(), "LastUpgradeDate", "2020 January 01");
             if (membership)
                 Execute("master", "CREATE DATABASE [SkylineMembership]");
         }
