@@ -2,15 +2,12 @@
 // differences that a comparison reports.
 namespace RedGate.Shared.SQL
 {
-    /// <summary>Kind of a schema object. Only tables and stored procedures are read and scripted.</summary>
+    /// <summary>Kind of a schema object. Views are read and compared; only tables and stored procedures are scripted.</summary>
     public enum ObjectType
     {
         Table,
         StoredProcedure,
-        View,
-        Function,
-        User,
-        Role
+        View
     }
 }
 
@@ -19,7 +16,6 @@ namespace RedGate.Shared.ComparisonInterfaces
     /// <summary>How an object of the first database relates to the second.</summary>
     public enum DifferenceType
     {
-        Equal,
         /// <summary>Only in the first database (the one CompareWith was called on).</summary>
         OnlyIn1,
         /// <summary>Only in the second database (the argument of CompareWith).</summary>

@@ -33,7 +33,7 @@ namespace RedGate.SQLCompare.Engine
             var createProcs = new List<string>();
             foreach (Difference d in differences)
             {
-                if (!d.Selected || d.Type == DifferenceType.Equal) continue;
+                if (!d.Selected) continue;
                 if (d.DatabaseObjectType == ObjectType.Table)
                 {
                     var t1 = d.ObjectIn1 as TableDef;
