@@ -44,6 +44,11 @@ namespace Skyline.Upgrade.Tests
 
             var missing = SqlHelper.GetDatabaseLoginDetails("Other", site, new SqlDatabase());
             Assert.Null(missing.Server);
+
+            site.Path = Disk.NewSite("7.1.3", "Server=db03; Database=Skyline7; Integrated Security=False; UID=web; PWD=pw", "");
+            skyline = SqlHelper.GetDatabaseLoginDetails("Skyline", site, new SqlDatabase());
+            Assert.Equal(new[] { "db03", "Skyline7", "web", "pw", "SQL" },
+                new[] { skyline.Server, skyline.DatabaseName, skyline.Username, skyline.Password, skyline.Authentication });
         }
     
 

@@ -197,7 +197,8 @@ namespace Skyline.Upgrade.Classes
                 {
                     string name = Path.GetFileName(folder);
                     string dest = Path.Combine(destFolder, name);
-                    BackupWebsiteFiles(folder, dest);
+                    if (!BackupWebsiteFiles(folder, dest))
+                        return false;
                 }
                 return true;
             }
@@ -438,11 +439,8 @@ namespace Skyline.Upgrade.Classes
                     {
                         foreach (XmlNode node2 in node.ChildNodes)
                         {
-                            var s = node2.OuterXml;
-                            // This is a raw text prefix match on the serialized element. It only
-                            // matches when name is the first attribute, connectionString comes
-                            // straight after it, and double quotes are used.
-                            if (s.StartsWith("<add name=\"" + sql.DatabaseName + "\" connectionString"))
+                            // The element is matched on its name attribute, wherever that stands.
+                            if (node2.Attributes?["name"]?.Value == sql.DatabaseName)
                             {
                                 xmlnode = node2;
                                 break;
@@ -450,7 +448,7 @@ namespace Skyline.Upgrade.Classes
                         }
                     }
                 }
-                xmlnode.ReplaceChild(conNode, xmlnode);
+                xmlnode.ParentNode.ReplaceChild(xmldoc.ImportNode(conNode, true), xmlnode);
                 xmldoc.Save(webSite.Path + @"\web.config");
 
                 return true;
@@ -470,7 +468,7 @@ namespace Skyline.Upgrade.Classes
         {
             try
             {
-                string xmlnsPattern = "\\s+xmlns\\s*(:\\w)?\\s*=\\s*\\\"(?<url>[^\\\"]*)\\\"";
+                string xmlnsPattern = "\\s+xmlns\\s*(:\\w+)?\\s*=\\s*\\\"(?<url>[^\\\"]*)\\\"";
                 MatchCollection matchCol = Regex.Matches(xmlData, xmlnsPattern);
                 foreach (Match ns in matchCol)
                 {

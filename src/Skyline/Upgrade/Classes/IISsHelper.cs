@@ -70,63 +70,71 @@ namespace Skyline.Upgrade.Classes
                     case 6:
                         // IIS 6 is read through the ADSI metabase provider, because ServerManager
                         // is not available there.
-                        var site = new DirectoryEntry(@"IIS://localhost/w3svc");
-                        foreach (DirectoryEntry child in site.Children)
+                        using (var site = new DirectoryEntry(@"IIS://localhost/w3svc"))
                         {
-                            if (child.SchemaClassName == "IIsWebServer")
+                            foreach (DirectoryEntry child in site.Children)
                             {
-                                WebSite webSite = new WebSite();
-                                // The site's display name is kept in ServerComment; the child name
-                                // is the numeric site id used in the path below.
-                                webSite.Name = child.Properties["ServerComment"][0].ToString();
-                                string entPath = String.Format(@"IIS://Localhost/W3SVC/{0}/root", child.Name);
-                                DirectoryEntry ent = new DirectoryEntry(entPath);
-                                PropertyValueCollection ipAddress = ent.Properties["Path"];
-                                webSite.Path = ipAddress.Value.ToString();
-                                webSites.Add(webSite);
+                                if (child.SchemaClassName == "IIsWebServer")
+                                {
+                                    WebSite webSite = new WebSite();
+                                    // The site's display name is kept in ServerComment; the child name
+                                    // is the numeric site id used in the path below.
+                                    webSite.Name = child.Properties["ServerComment"][0].ToString();
+                                    string entPath = String.Format(@"IIS://Localhost/W3SVC/{0}/root", child.Name);
+                                    using (DirectoryEntry ent = new DirectoryEntry(entPath))
+                                    {
+                                        PropertyValueCollection ipAddress = ent.Properties["Path"];
+                                        webSite.Path = ipAddress.Value.ToString();
+                                    }
+                                    webSites.Add(webSite);
+                                }
                             }
                         }
                         break;
                     case 7:
-                        var serverManager7 = new ServerManager();
-                        var siteCollection7 = serverManager7.Sites;
-                        if (siteCollection7.Count == 0)
+                        using (var serverManager7 = new ServerManager())
                         {
-                            // An empty site collection returns null rather than an empty list, so
-                            // callers must check for both.
-                            return null;
-                        }
-                        foreach (var s in siteCollection7)
-                        {
-                            // Single throws unless the site has exactly one root application and
-                            // root virtual directory; the exception drops every site collected so
-                            // far.
-                            var app = s.Applications.Where(a => a.Path == "/").Single();
-                            var vd = app.VirtualDirectories.Where(v => v.Path == "/").Single();
-                            var webSite = new WebSite();
-                            webSite.Name = s.Name;
-                            webSite.Path = vd.PhysicalPath;
-                            webSite.AppPool = app.ApplicationPoolName;
-                            webSites.Add(webSite);
+                            var siteCollection7 = serverManager7.Sites;
+                            if (siteCollection7.Count == 0)
+                            {
+                                // An empty site collection returns null rather than an empty list, so
+                                // callers must check for both.
+                                return null;
+                            }
+                            foreach (var s in siteCollection7)
+                            {
+                                // Single throws unless the site has exactly one root application and
+                                // root virtual directory; the exception drops every site collected so
+                                // far.
+                                var app = s.Applications.Where(a => a.Path == "/").Single();
+                                var vd = app.VirtualDirectories.Where(v => v.Path == "/").Single();
+                                var webSite = new WebSite();
+                                webSite.Name = s.Name;
+                                webSite.Path = vd.PhysicalPath;
+                                webSite.AppPool = app.ApplicationPoolName;
+                                webSites.Add(webSite);
+                            }
                         }
                         break;
                     case 8:
                         // IIS 8 opens applicationHost.config by its fixed path under C:\Windows.
-                        var serverManager8 = new ServerManager(@"C:\Windows\System32\inetsrv\config\applicationhost.config");
-                        var siteCollection8 = serverManager8.Sites;
-                        if (siteCollection8.Count == 0)
+                        using (var serverManager8 = new ServerManager(@"C:\Windows\System32\inetsrv\config\applicationhost.config"))
                         {
-                            return null;
-                        }
-                        foreach (var s in siteCollection8)
-                        {
-                            var app = s.Applications.Where(a => a.Path == "/").Single();
-                            var vd = app.VirtualDirectories.Where(v => v.Path == "/").Single();
-                            var webSite = new WebSite();
-                            webSite.Name = s.Name;
-                            webSite.Path = vd.PhysicalPath;
-                            webSite.AppPool = app.ApplicationPoolName;
-                            webSites.Add(webSite);
+                            var siteCollection8 = serverManager8.Sites;
+                            if (siteCollection8.Count == 0)
+                            {
+                                return null;
+                            }
+                            foreach (var s in siteCollection8)
+                            {
+                                var app = s.Applications.Where(a => a.Path == "/").Single();
+                                var vd = app.VirtualDirectories.Where(v => v.Path == "/").Single();
+                                var webSite = new WebSite();
+                                webSite.Name = s.Name;
+                                webSite.Path = vd.PhysicalPath;
+                                webSite.AppPool = app.ApplicationPoolName;
+                                webSites.Add(webSite);
+                            }
                         }
                         break;
                 }

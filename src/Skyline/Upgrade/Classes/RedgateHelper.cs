@@ -80,9 +80,9 @@ namespace Skyline.Upgrade.Classes
                             if (d.DatabaseObjectType == ObjectType.Table || d.DatabaseObjectType == ObjectType.StoredProcedure)
                             {
                                 d.Selected = true;
-                                // Objects that exist on only one side are red and are counted;
-                                // objects present on both sides but different are black and are
-                                // not counted, so they alone never trigger the script.
+                                Global.UpdatesRequired++;
+                                // Objects that exist on only one side are red; objects present on
+                                // both sides but different are black. Both are counted.
                                 if (d.Type != DifferenceType.Different)
                                 {
                                     Global.SkylineDiff.Add(new Global.SkylineDbDiff
@@ -90,7 +90,6 @@ namespace Skyline.Upgrade.Classes
                                         Colour = Color.Red,
                                         TableName = d.Name
                                     });
-                                    Global.UpdatesRequired++;
                                 }
                                 else
                                 {

@@ -18,9 +18,11 @@ namespace Skyline.Upgrade.Classes
 
                 // CreateSubKey opens the key if it exists or creates it, in the current user's
                 // hive only.
-                var registryKey = currentUserKey.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Policies\Attachments");
-                if (registryKey != null)
-                    registryKey.SetValue("SaveZoneInformation", 1, RegistryValueKind.DWord);
+                using (var registryKey = currentUserKey.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Policies\Attachments"))
+                {
+                    if (registryKey != null)
+                        registryKey.SetValue("SaveZoneInformation", 1, RegistryValueKind.DWord);
+                }
                 return true;
             }
             catch (Exception ex)

@@ -42,10 +42,8 @@ namespace Skyline.Upgrade.Classes
                     {
                         foreach (XmlNode childnodeconnectionstring in nodeconnectiondtring.ChildNodes)
                         {
-                            string connectionstring = childnodeconnectionstring.OuterXml;
-                            // The match depends on name being the first attribute and
-                            // connectionString the second, written exactly this way.
-                            if(connectionstring.StartsWith("<add name=\""+database+"\" connectionString"))
+                            // The entry is matched on its name attribute, wherever that stands.
+                            if (childnodeconnectionstring.Attributes?["name"]?.Value == database)
                             {
                                 node = childnodeconnectionstring;
                                 break;
@@ -53,42 +51,43 @@ namespace Skyline.Upgrade.Classes
                         }
                     }
                 }
-                // Assumes the second attribute is connectionString; if no node was found, the
-                // exception is logged and the object is returned unchanged.
-                string connectionString = node.Attributes[1].Value;
+                // If no node was found, the exception is logged and the object is returned unchanged.
+                string connectionString = node.Attributes["connectionString"].Value;
                 sqlDatabase.ConnectionString = connectionString;
                 var splitConnectionString = connectionString.Split(';');
                 // Defaults to SQL authentication unless an Integrated Security entry is found.
                 sqlDatabase.Authentication = "SQL";
                 foreach (var s in splitConnectionString)
                 {
-                    // A value containing '=' is cut at its first '=', and an entry with no '='
+                    // The value is everything after the first '=', and an entry with no '='
                     // throws on attribute[1].
-                    var attribute = s.Split('=');
+                    var attribute = s.Split(new[] { '=' }, 2);
+                    var key = attribute[0].Trim().ToLower();
                     // Prefix matching means "Data Source" sets the server and "Initial Catalog"
-                    // sets the database name.
-                    if (attribute[0].ToLower().StartsWith("data"))
+                    // sets the database name; the keywords' aliases are matched whole.
+                    if ((key.StartsWith("data") && key != "database") || key == "server" || key == "address" || key == "addr" || key == "network address")
                     {
                         sqlDatabase.Server = attribute[1];
                     }
-                    if (attribute[0].ToLower().StartsWith("initial"))
+                    if (key.StartsWith("initial") || key == "database")
                     {
                         sqlDatabase.DatabaseName = attribute[1];
                     }
-                    if (attribute[0].ToLower().StartsWith("user"))
+                    if (key.StartsWith("user") || key == "uid")
                     {
                         sqlDatabase.Username = attribute[1];
                     }
-                    if (attribute[0].ToLower().StartsWith("password"))
+                    if (key.StartsWith("password") || key == "pwd")
                     {
                         sqlDatabase.Password = attribute[1];
                     }
-                    if (attribute[0].ToLower().StartsWith("integrated security"))
+                    if (key.StartsWith("integrated security") || key == "trusted_connection")
                     {
                         sqlDatabase.Authentication = attribute[1];
-                        // Any Integrated Security entry, whatever its value, marks the connection
-                        // as Windows authentication.
-                        sqlDatabase.Authentication = "Windows";
+                        // Only a true, yes or sspi value marks the connection as Windows
+                        // authentication.
+                        var value = attribute[1].Trim().ToLower();
+                        sqlDatabase.Authentication = (value == "true" || value == "yes" || value == "sspi") ? "Windows" : "SQL";
                     }
                 }
             }
@@ -171,9 +170,10 @@ namespace Skyline.Upgrade.Classes
         /// <returns></returns>
         public static bool IsSqlLocal(string serverName)
         {
-            // Treats ".", names starting with this machine's name, and names starting with "local"
-            // (such as localhost or (local) without the parenthesis) as local; a null name throws.
-            if (serverName.ToLower().StartsWith(".") || serverName.ToLower().StartsWith(Environment.MachineName.ToLower()) || serverName.ToLower().StartsWith("local"))
+            // Treats ".", "(local)", this machine's name, and names starting with "local" (such as
+            // localhost) as local, before any instance name or port; a null name throws.
+            var host = serverName.ToLower().Split('\\', ',')[0];
+            if (host == "." || host == "(local)" || host == Environment.MachineName.ToLower() || host.StartsWith("local"))
             {
                 return true;
             }
