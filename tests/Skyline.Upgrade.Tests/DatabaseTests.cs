@@ -7,9 +7,9 @@ namespace Skyline.Upgrade.Tests
     public class DatabaseTests
     {
         /// <summary>Behind the PIN with a 7.1 site on the stand-in, Check Version done.</summary>
-        private static void CheckSite(Ui ui, Server server, string password = Server.Password)
+        private static void CheckSite(Ui ui, Server server, string password = Server.Password, string version = "7.1.3")
         {
-            var site = Disk.NewSite("7.1.3", server.ConnectionString("Skyline", password), server.ConnectionString("SkylineMembership", password));
+            var site = Disk.NewSite(version, server.ConnectionString("Skyline", password), server.ConnectionString("SkylineMembership", password));
             ui.BehindPin();
             ui.Folders.Enqueue(site);
             ui.Click("btnBrowse2");
@@ -40,6 +40,11 @@ namespace Skyline.Upgrade.Tests
                     Assert.NotNull(ui.Message("Login success connecting to the SQL database: Skyline"));
                     Assert.NotNull(ui.Message("Login success connecting to the SQL server database: SkylineMembership"));
                     Assert.True(UpgradeEnabled(ui));
+
+                    CheckSite(ui, server, version: "7.0.5");
+                    Assert.False(UpgradeEnabled(ui));
+                    ui.Click("UxButtonTestSql");
+                    Assert.False(UpgradeEnabled(ui));
                 });
             }
         }

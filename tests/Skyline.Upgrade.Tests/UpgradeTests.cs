@@ -23,7 +23,7 @@ namespace Skyline.Upgrade.Tests
             var site = Disk.NewSite("7.1.3", server.ConnectionString("Skyline"), server.ConnectionString("SkylineMembership"));
             foreach (var file in new[] { "Default.aspx", "old.aspx", "images/logo.png", "Account/Login.aspx", "Scripts/old.js",
                 "App_Themes/White/White.css", "App_Themes/Blue/Blue.css", "App_Themes/Blue/Blue.advanced.css",
-                "App_Themes/Blue/Images/bg.png", "App_Themes/Blue/Grid/Grid.css", "App_Themes/Blue/Grid/Menu/Menu.css" })
+                "App_Themes/Blue/Images/bg.png", "App_Themes/Blue/Grid/Grid.css", "App_Themes/Blue/Grid/Menu/Menu.css", "App_Themes/Blue/Grid/Menu/Icons/Icon.css" })
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(site, file)));
                 File.WriteAllText(Path.Combine(site, file), "old " + file);
@@ -32,7 +32,7 @@ namespace Skyline.Upgrade.Tests
         }
 
         /// <summary>Site chosen, versions checked, backup folder chosen, SQL login tested, Upgrade clicked.</summary>
-        private static void StartUpgrade(Ui ui, string site, string backup)
+        private static void StartUpgrade(Ui ui, string site, string backup, Action beforeUpgrade = null)
         {
             ui.BehindPin();
             ui.Folders.Enqueue(site);
@@ -41,6 +41,7 @@ namespace Skyline.Upgrade.Tests
             ui.Folders.Enqueue(backup);
             ui.Click("btnBrowse");
             ui.Click("UxButtonTestSql");
+            beforeUpgrade?.Invoke();
             ui.Wizard.NextButton.PerformClick();
         }
 
@@ -55,6 +56,10 @@ namespace Skyline.Upgrade.Tests
             using (var server = new Server())
             {
                 var site = NewSite(server);
+                // Live SkylineMembership holds every object of the snapshot, one table without its Description column.
+                var snapshot = File.ReadAllText(Path.Combine(System.Windows.Forms.Application.StartupPath, "Files", "SkylineMembership.snp"));
+                foreach (var block in System.Text.RegularExpressions.Regex.Split(snapshot, @"^GO\s*$", System.Text.RegularExpressions.RegexOptions.Multiline).Where(b => b.Contains("CREATE")))
+                    server.Execute("SkylineMembership", block.Replace(",\n    [Description] nvarchar(256) NULL", ""));
                 var backup = Disk.NewFolder();
                 Ui.Run(ui =>
                 {
@@ -89,7 +94,8 @@ namespace Skyline.Upgrade.Tests
                 Assert.Equal(1L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'Product'")));
                 Assert.Equal(0L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'OldReport'")));
                 Assert.Equal(1L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.ROUTINES WHERE ROUTINE_NAME = 'Product_GetByPortal'")));
-                Assert.True(Convert.ToInt64(server.Scalar("SkylineMembership", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES")) > 0);
+                Assert.Equal(1L, Convert.ToInt64(server.Scalar("SkylineMembership", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = 'aspnet_Applications' AND COLUMN_NAME = 'Description'")));
+                Assert.Contains("changes applied to the SkylineMembership Database", log);
                 Assert.Contains("changes applied to the Skyline Database Tables", log);
                 Assert.Contains("SQL Commands complete", log);
                 Assert.Equal(DateTime.Now.ToString("yyyy MMMM dd"), server.Scalar("Skyline", "SELECT [Value] FROM [dbo].[Configuration] WHERE [Key] = N'LastUpgradeDate'"));
@@ -116,6 +122,69 @@ namespace Skyline.Upgrade.Tests
                 Assert.False(Exists(site, "app_offline.htm") || Exists(site, "web7.1.3.0.config"));
                 Assert.Equal(1L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'OldReport'")));
                 Assert.Equal("2020 January 01", server.Scalar("Skyline", "SELECT [Value] FROM [dbo].[Configuration] WHERE [Key] = N'LastUpgradeDate'"));
+            }
+        }
+
+        [Fact]
+        public void AFileInUseThatCannotBeBackedUpStopsTheUpgrade()
+        {
+            using (var server = new Server())
+            {
+                var site = NewSite(server);
+                using (new FileStream(Path.Combine(site, "Scripts/old.js"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                    Ui.Run(ui =>
+                    {
+                        ui.Reply = dialog => dialog is BackupNotSelected ? "Continue" : null;
+                        StartUpgrade(ui, site, Disk.NewFolder());
+                        Assert.True(ui.Pump(() => !ui.Form.Visible, 60000));
+                        Assert.NotNull(ui.Message("Error backing up website files"));
+                    });
+                Assert.True(Exists(site, "old.aspx") && Exists(site, "Scripts/old.js") && Exists(site, "web.config"));
+                Assert.Equal(1L, Convert.ToInt64(server.Scalar("Skyline", "SELECT COUNT(*) FROM INFORMATION_SCHEMA.TABLES WHERE TABLE_NAME = 'OldReport'")));
+            }
+        }
+
+        [Fact]
+        public void AMembershipUpdateThatFailsStopsBeforeTheWebsiteFiles()
+        {
+            using (var server = new Server())
+            {
+                var site = NewSite(server);
+                Ui.Run(ui =>
+                {
+                    ui.Reply = dialog => dialog is BackupNotSelected ? "Continue" : null;
+                    StartUpgrade(ui, site, Disk.NewFolder(), () => server.Execute("master", "DROP DATABASE [SkylineMembership]"));
+                    Assert.True(ui.Pump(() => !ui.Form.Visible, 60000));
+                    Assert.NotNull(ui.Message("updating SkylineMembership Database Tables and Stored Procedures"));
+                });
+                Assert.True(Exists(site, "old.aspx") && Exists(site, "web.config") && Exists(site, "App_Themes/Blue/Blue.css"));
+                Assert.False(Exists(site, "web7.1.3.0.config"));
+            }
+        }
+
+        [Fact]
+        public void AnUpgradeThatFailsPartWayDoesNotSayItIsComplete()
+        {
+            using (var server = new Server())
+            {
+                var site = NewSite(server);
+                // The site's web.config holds an old password; the right one is typed on the page.
+                var webConfig = Path.Combine(site, "web.config");
+                File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("Password=" + Server.Password, "Password=Old1"));
+                var backup = Disk.NewFolder();
+                Ui.Run(ui =>
+                {
+                    ui.Reply = dialog => dialog is BackupNotSelected ? "Continue" : null;
+                    StartUpgrade(ui, site, backup, () =>
+                    {
+                        ui.Find<RadTextBox>("UxSqlPassword").Text = Server.Password;
+                        ui.Click("UxButtonTestSql");
+                    });
+                    Assert.True(ui.Pump(() => ui.Wizard.SelectedPage == ui.Wizard.Pages[2], 60000), string.Join("\n", ui.Tasks.Concat(ui.Messages)));
+                    Assert.False(ui.Find<RadLabel>("UxLabelComplete").Visible);
+                    Assert.True(ui.Find<System.Windows.Forms.Label>("UxLabelError").Visible);
+                });
+                Assert.NotEmpty(File.ReadAllText(Path.Combine(backup, "Error.txt")));
             }
         }
 

@@ -680,7 +680,7 @@ namespace Skyline.Upgrade.Ui
                 // credentials stays here and keeps retrying.
                 while (pErrorCode != 0)
                 {
-                    _bWorker.ReportProgress(1, new DisplayItem() { Text = "Error " +pErrorCode.ToString()+ " updating Skyline Database Tables and Stored Procedures", Tag = 3, Image = Resources.Busy });
+                    _bWorker.ReportProgress(1, new DisplayItem() { Text = "Error " +pErrorCode.ToString()+ " updating Skyline Database Tables and Stored Procedures", Tag = 20, Image = Resources.Busy });
                     if (pErrorCode == 1)
                     {
                         using (SqlLogin logIn = new SqlLogin())
@@ -751,7 +751,7 @@ namespace Skyline.Upgrade.Ui
                 else
                 {
                     
-                    _bWorker.ReportProgress(1, new DisplayItem() { Text = "Error " + pErrorCode.ToString() + "updating SkylineMembership Database Tables and Stored Procedures", Tag = 3, Image = Resources.Error });
+                    _bWorker.ReportProgress(1, new DisplayItem() { Text = "Error " + pErrorCode.ToString() + "updating SkylineMembership Database Tables and Stored Procedures", Tag = 21, Image = Resources.Error });
                     RadMessageBox.Show("Error " + pErrorCode.ToString() + "updating SkylineMembership Database Tables and Stored Procedures", "Fatal Error", MessageBoxButtons.OK, RadMessageIcon.Error);
                     FileHelper.LogErrorMessage(DateTime.Now.ToString() + "Error " + pErrorCode.ToString() + "updating SkylineMembership Database Tables and Stored Procedures", LogPath);
                     _bWorker.CancelAsync();
@@ -872,7 +872,7 @@ namespace Skyline.Upgrade.Ui
                 // untouched. In every other theme, files at the top level are deleted except those
                 // whose names contain "advanced.css" or "toolbar.default.css". Subfolders whose
                 // path contains "images", "toolbar" or "tabs" are kept; every other subfolder, and
-                // each folder one level below it, is emptied of files and removed.
+                // each folder below it, is emptied of files and removed.
                 string pdfPath = System.IO.Path.Combine(SkylineWebsite.Path, @"App_Themes");
                 var themeDirs = System.IO.Directory.GetDirectories(pdfPath);
 
@@ -939,11 +939,8 @@ namespace Skyline.Upgrade.Ui
                                     file.Delete();
                                 }
                                 _bWorker.ReportProgress(1, new DisplayItem() { Text = "Deleting redundant CSS folder " + d, Tag = 26, Image = Resources.Busy });
-                                // Directory.Delete without the recursive flag throws if anything
-                                // is left in the folder, so only folders that are empty after
-                                // their files are removed, with no deeper folders, can be deleted
-                                // here.
-                                System.IO.Directory.Delete(d);
+                                // Deleted with any deeper folders it holds.
+                                System.IO.Directory.Delete(d, true);
                             }
                         }
 
@@ -1066,13 +1063,17 @@ namespace Skyline.Upgrade.Ui
         }
 
         /// <summary>
-        /// Runs on the UI thread after DoWork ends. The completion page is shown only when _errors
-        /// is false. VersionLevel then decides the final labels: if the installed version was newer
-        /// than 6.8.1 the complete label is shown, otherwise the not-complete label. This overrides
-        /// the earlier choice based on backGroundTaskOK.
+        /// Runs on the UI thread after DoWork ends. An exception that ended DoWork is logged. The
+        /// completion page is shown only when _errors is false, with the error label unless DoWork
+        /// reached its end. VersionLevel decides the label of a run that did: if the installed
+        /// version was newer than 6.8.1 the complete label is shown, otherwise the not-complete label.
         /// </summary>
         private void BWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                FileHelper.LogErrorMessage(DateTime.Now.ToString() + " " + e.Error.Message, LogPath);
+            }
 
             UxLabelNotComplete.Visible = backGroundTaskOK;
             UxLabelError.Visible = !backGroundTaskOK;
@@ -1089,11 +1090,11 @@ namespace Skyline.Upgrade.Ui
             if (VersionLevel > 0)
             {
                 UxLabelNotComplete.Visible = false;
-                UxLabelComplete.Visible = true;
+                UxLabelComplete.Visible = backGroundTaskOK;
             }
             else
             {
-                UxLabelNotComplete.Visible = true;
+                UxLabelNotComplete.Visible = backGroundTaskOK;
                 UxLabelComplete.Visible = false;
             }
         }
@@ -1217,6 +1218,8 @@ namespace Skyline.Upgrade.Ui
             else
             {
                 SetItemDetails(2, "This version of Skyline " + FileHelper.GetAssembyVersion(SkylineWebsite) + " cannot be upgraded", Resources.Error);
+                UxButtonTestSql.Visible = false;
+                radWizard1.NextButton.Enabled = false;
             }
 
             
