@@ -92,7 +92,7 @@ namespace Skyline.Upgrade.Classes
                     }
                     // Because this is a substring test, variants such as "web.config.bak" are also
                     // kept.
-                    if (fi.ToString().ToLower().ToLower().Contains("web.config"))
+                    if (fi.ToString().ToLower().Contains("web.config"))
                     {
                         LogMessage("   Not deleting file web.config", FormMain.LogPath);
                         continue;
@@ -278,8 +278,7 @@ namespace Skyline.Upgrade.Classes
                 // process and can still be replaced later in the upgrade.
                 var fileContent = File.ReadAllBytes(site.Path + @"\bin\Zalrivex.Skyline.Library.dll");
                 var assembly = Assembly.Load(fileContent);
-                string version = assembly.GetName().Version.ToString();
-                return version;
+                return assembly.GetName().Version.ToString();
             }
             catch (Exception ex)
             {
@@ -292,10 +291,6 @@ namespace Skyline.Upgrade.Classes
             if (version.StartsWith("6.5")) 
             { 
                 return false; 
-            }
-            if (version.StartsWith("6.7"))
-            {
-                return false;
             }
             if (version.StartsWith("6.7"))
             {
@@ -411,8 +406,7 @@ namespace Skyline.Upgrade.Classes
             {
                 XmlDataDocument xmldoc = new XmlDataDocument();
                 xmldoc.Load(webSite.Path + @"\web.config");
-                XmlNode xmlnode = xmldoc.SelectSingleNode("//connectionStrings");
-                return xmlnode;
+                return xmldoc.SelectSingleNode("//connectionStrings");
             }
             catch(Exception ex)
             {
@@ -523,12 +517,12 @@ namespace Skyline.Upgrade.Classes
                 if (retVal)
                 {
                     // Membership section
-                    XElement membershipAll = sourceDoc.Descendants("system.web").Descendants("membership").FirstOrDefault();
+                    XElement sourceMembership = sourceDoc.Descendants("system.web").Descendants("membership").FirstOrDefault();
                     XElement targetMembership = targetDoc.Descendants("system.web").Descendants("membership").FirstOrDefault();
 
-                    if (membershipAll != null && targetMembership != null)
+                    if (sourceMembership != null && targetMembership != null)
                     {
-                        targetMembership.ReplaceWith(membershipAll);
+                        targetMembership.ReplaceWith(sourceMembership);
                         targetDoc.Save(targetFilePath);
                         LogMessage(DateTime.Now.ToString() + "membership replacement completed successfully.", logPath);
                     }
@@ -630,10 +624,10 @@ namespace Skyline.Upgrade.Classes
                         if (addSmtp != null)
                         {
                             // Check whether the SMTP settings comment is already present
-                            var datastorageElement = appSettings.Nodes()
+                            var smtpCommentPresent = appSettings.Nodes()
                                 .OfType<XComment>()
                                 .Any(comment => comment.Value == " SMTP server settings for emailing errors ");
-                            if (!datastorageElement)
+                            if (!smtpCommentPresent)
                             {
                                 XComment smtpcomment = new XComment(" SMTP server settings for emailing errors ");
                                 // The comment goes directly before the SmtpServerEnabled entry,
@@ -812,8 +806,7 @@ namespace Skyline.Upgrade.Classes
             Assembly assembly = Assembly.LoadFrom(dllPath);
             Version version = assembly.GetName().Version;
 
-            string newversion = version.Major.ToString() + "." + version.Minor.ToString() + "." + version.Build.ToString();
-            return newversion;
+            return version.Major.ToString() + "." + version.Minor.ToString() + "." + version.Build.ToString();
         }
         public static bool CopyWebConfig(string backupPath, string skylineWebsitePath)
         {

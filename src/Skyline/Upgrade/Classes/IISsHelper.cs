@@ -83,8 +83,8 @@ namespace Skyline.Upgrade.Classes
                                     string entPath = String.Format(@"IIS://Localhost/W3SVC/{0}/root", child.Name);
                                     using (DirectoryEntry ent = new DirectoryEntry(entPath))
                                     {
-                                        PropertyValueCollection ipAddress = ent.Properties["Path"];
-                                        webSite.Path = ipAddress.Value.ToString();
+                                        PropertyValueCollection rootPath = ent.Properties["Path"];
+                                        webSite.Path = rootPath.Value.ToString();
                                     }
                                     webSites.Add(webSite);
                                 }

@@ -38,14 +38,14 @@ namespace Skyline.Upgrade.Classes
                 if (node == null)
                 {
                     XmlNodeList xmlConnectionString = document.GetElementsByTagName("connectionStrings");
-                    foreach (XmlNode nodeconnectiondtring in xmlConnectionString)
+                    foreach (XmlNode connectionStringsNode in xmlConnectionString)
                     {
-                        foreach (XmlNode childnodeconnectionstring in nodeconnectiondtring.ChildNodes)
+                        foreach (XmlNode childNode in connectionStringsNode.ChildNodes)
                         {
                             // The entry is matched on its name attribute, wherever that stands.
-                            if (childnodeconnectionstring.Attributes?["name"]?.Value == database)
+                            if (childNode.Attributes?["name"]?.Value == database)
                             {
-                                node = childnodeconnectionstring;
+                                node = childNode;
                                 break;
                             }
                         }
@@ -83,7 +83,6 @@ namespace Skyline.Upgrade.Classes
                     }
                     if (key.StartsWith("integrated security") || key == "trusted_connection")
                     {
-                        sqlDatabase.Authentication = attribute[1];
                         // Only a true, yes or sspi value marks the connection as Windows
                         // authentication.
                         var value = attribute[1].Trim().ToLower();
