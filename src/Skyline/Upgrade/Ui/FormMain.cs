@@ -66,7 +66,6 @@ namespace Skyline.Upgrade.Ui
             radWizard1.Finish += radWizard1_Finish;
             radWizard1.Help += radWizard1_Help;
             ThemeResolutionService.ApplicationThemeName = "Fluent";
-            int major = Environment.Version.Major;
             string dotNetVersion = GetDotNetVersion();
             labelDotNet.Text = dotNetVersion;
             CreateTaskList();
@@ -167,10 +166,10 @@ namespace Skyline.Upgrade.Ui
                 MissingFiles();
             }
 
-            var skylinePath = FileHelper.GetSkylineVersion();
-            if (!string.IsNullOrEmpty(skylinePath))
+            var skylineVersion = FileHelper.GetSkylineVersion();
+            if (!string.IsNullOrEmpty(skylineVersion))
             {
-                radWizard1.WelcomePage.Title = "Upgrade Skyline to version " + skylinePath;
+                radWizard1.WelcomePage.Title = "Upgrade Skyline to version " + skylineVersion;
             }
             else
             {
@@ -339,7 +338,7 @@ namespace Skyline.Upgrade.Ui
         {
 
 
-            var webSiteList = IISsHelper.GetWebSiteList();
+            IISsHelper.GetWebSiteList();
             _websitesFound = false;
             btnBrowse2.Visible = true;
             radLabel7.Visible = false;
@@ -525,7 +524,6 @@ namespace Skyline.Upgrade.Ui
             }
 
             // Evaluate a Connection String
-            var sqlBuilder = string.Empty;
             var sqlProvider = "System.Data.SqlClient";
             var sqlInstance = _skylineDb.Server;
             var sqlDbName = _skylineDb.DatabaseName;
@@ -831,14 +829,13 @@ namespace Skyline.Upgrade.Ui
             {
 
 
-                bool deleteOk = false;
+                bool copyOk = false;
                 _bWorker.ReportProgress(1, new DisplayItem() { Text = "Copying new website files", Tag = 24, Image = Resources.Busy });
                 try
                 {
                     var newFilesPath = System.IO.Path.Combine(Application.StartupPath, @"Files\wwwroot");
-                    // The variable named deleteOk holds the copy result; false, or an exception,
-                    // ends the upgrade.
-                    deleteOk = FileHelper.CopyAllFiles(newFilesPath, SkylineWebsite.Path);
+                    // A false result, or an exception, ends the upgrade.
+                    copyOk = FileHelper.CopyAllFiles(newFilesPath, SkylineWebsite.Path);
                 }
                 catch (Exception exception)
                 {
@@ -849,7 +846,7 @@ namespace Skyline.Upgrade.Ui
                     return;
                 }
 
-                if (deleteOk)
+                if (copyOk)
                 {
                     _bWorker.ReportProgress(1, new DisplayItem() { Text = "Website files copied OK", Tag = 24, Image = Resources.Tick });
                 }
@@ -873,8 +870,8 @@ namespace Skyline.Upgrade.Ui
                 // whose names contain "advanced.css" or "toolbar.default.css". Subfolders whose
                 // path contains "images", "toolbar" or "tabs" are kept; every other subfolder, and
                 // each folder below it, is emptied of files and removed.
-                string pdfPath = System.IO.Path.Combine(SkylineWebsite.Path, @"App_Themes");
-                var themeDirs = System.IO.Directory.GetDirectories(pdfPath);
+                string themesPath = System.IO.Path.Combine(SkylineWebsite.Path, @"App_Themes");
+                var themeDirs = System.IO.Directory.GetDirectories(themesPath);
 
                 foreach (var dir in themeDirs)
                 {
@@ -1007,14 +1004,13 @@ namespace Skyline.Upgrade.Ui
 
             if (UxCheckBoxRecordUpdate.Checked)
             {
-                var skylineEntitiesCtx = skylineEntities;
                 // Only the Configuration row whose key is "LastUpgradeDate" is touched. The date
                 // is stored as text in the "yyyy MMMM dd" format, e.g. "2024 March 05", and uses
                 // the current culture's month name.
-                var detail = skylineEntitiesCtx.Configurations.Where(c => c.Key == "LastUpgradeDate").FirstOrDefault();
+                var detail = skylineEntities.Configurations.Where(c => c.Key == "LastUpgradeDate").FirstOrDefault();
 
                 detail.Value = DateTime.Now.ToString("yyyy MMMM dd");
-                skylineEntitiesCtx.SaveChanges();
+                skylineEntities.SaveChanges();
             }
             _bWorker.ReportProgress(1, new DisplayItem() { Text = "Upgrade Complete", Tag = 30, Image = Resources.Tick });
             // Set only when DoWork reaches its end. The completion page uses it to choose between
@@ -1274,7 +1270,7 @@ namespace Skyline.Upgrade.Ui
         /// </summary>
         private List<String> GetDotNetVersions()
         {
-            var t = new List<String>();
+            var versions = new List<String>();
             // An empty machine name opens the local registry through the remote API.
             using (RegistryKey ndpKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "").OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
@@ -1295,7 +1291,7 @@ namespace Skyline.Upgrade.Ui
                         {
                             if (sp != "" && install == "1")
                             {
-                                t.Add(versionKeyName + "  " + name + "  SP" + sp);
+                                versions.Add(versionKeyName + "  " + name + "  SP" + sp);
                             }
                         }
                         if (name != "")
@@ -1311,17 +1307,17 @@ namespace Skyline.Upgrade.Ui
                             install = subKey.GetValue("Install", "").ToString();
                             if (install == "") //no install info, must be later.
                             {
-                                t.Add(versionKeyName + "  " + name);
+                                versions.Add(versionKeyName + "  " + name);
                             }
                             else
                             {
                                 if (sp != "" && install == "1")
                                 {
-                                    t.Add("  " + subKeyName + "  " + name + "  SP" + sp);
+                                    versions.Add("  " + subKeyName + "  " + name + "  SP" + sp);
                                 }
                                 else if (install == "1")
                                 {
-                                    t.Add("  " + subKeyName + "  " + name);
+                                    versions.Add("  " + subKeyName + "  " + name);
                                 }
                             }
 
@@ -1329,7 +1325,7 @@ namespace Skyline.Upgrade.Ui
                     }
                 }
             }
-            return t;
+            return versions;
         }
 
         /// <summary>
